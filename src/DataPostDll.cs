@@ -147,13 +147,15 @@ namespace SyraLin
             aesAlg.Key = newKey;
             aesAlg.IV = iv;
             // Create an encryptor to perform the stream transform.
+            using (aesAlg)
             using (System.IO.MemoryStream msEncrypt = new System.IO.MemoryStream())
             {
                 var encryptor = aesAlg.CreateEncryptor();
 
+                using (encryptor)
                 using (var csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write))
                 {
-                    var srEncryptData = Encoding.ASCII.GetBytes(plainText);
+                    var srEncryptData = Encoding.UTF8.GetBytes(plainText);
                     csEncrypt.Write(srEncryptData, 0, srEncryptData.Length);
                     csEncrypt.FlushFinalBlock();
                     var encrypted = msEncrypt.ToArray();

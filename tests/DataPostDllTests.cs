@@ -62,6 +62,7 @@ namespace SyraLin.Tests
         public void EncryptDataIsAes128CbcInTheSendLiveDataWrapper()
         {
             Assert.Equal("{ \"SendLiveData\" :'gEBA0SbzDKRJ5IFgLRffzA==' }", cloud.EncryptData("hello"));
+            Assert.Equal("{ \"SendLiveData\" :'/I6o9+wVloAWyxKjyYnTqg==' }", cloud.EncryptData("Gr\u00fc\u00dfe"));
         }
     }
 }
