@@ -84,13 +84,13 @@ namespace SyraLin
         {
             using (HttpClient httpClient = new HttpClient())
             {
-                string finalURl = url + "/GetLicense?userID=" + Uri.EscapeDataString(userID ?? "") + "&password=" + Uri.EscapeDataString(password ?? "");
+                string finalUrl = url + "/GetLicense?userID=" + Uri.EscapeDataString(userID ?? "") + "&password=" + Uri.EscapeDataString(password ?? "");
                 httpClient.BaseAddress = new Uri(url);
                 string authInfo = string.Format("{0}:{1}", "CLOUD_USER", "CLOUD_PASSWORD");
                 string convertString = Convert.ToBase64String(Encoding.UTF8.GetBytes(authInfo));
                 //logic for cross verification the request
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", convertString);
-                var context = httpClient.GetAsync(finalURl).Result;
+                var context = httpClient.GetAsync(finalUrl).Result;
                 string result = "";
                 if (context.IsSuccessStatusCode)
                 {
@@ -107,13 +107,13 @@ namespace SyraLin
         {
             using (HttpClient httpClient = new HttpClient())
             {
-                string finalURl = url + "/GetTimeZone?userID=" + Uri.EscapeDataString(userID ?? "") + "&password=" + Uri.EscapeDataString(password ?? "");
+                string finalUrl = url + "/GetTimeZone?userID=" + Uri.EscapeDataString(userID ?? "") + "&password=" + Uri.EscapeDataString(password ?? "");
                 httpClient.BaseAddress = new Uri(url);
                 string authInfo = string.Format("{0}:{1}", "CLOUD_USER", "CLOUD_PASSWORD");
                 string convertString = Convert.ToBase64String(Encoding.UTF8.GetBytes(authInfo));
                 //logic for cross verification the request
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", convertString);
-                var context = httpClient.GetAsync(finalURl).Result;
+                var context = httpClient.GetAsync(finalUrl).Result;
                 string result = "";
                 if (context.IsSuccessStatusCode)
                 {
