@@ -67,11 +67,11 @@ namespace SyraLin
                 string convertString = Convert.ToBase64String(Encoding.UTF8.GetBytes(authInfo));
                 //logic for cross verification the request
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", convertString);
-                var context = httpClient.GetAsync(url).Result;
+                var response = httpClient.GetAsync(url).Result;
                 string result = "";
-                if (context.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    using (HttpContent content = context.Content)
+                    using (HttpContent content = response.Content)
                     {
                         result = content.ReadAsStringAsync().Result;
                     }
@@ -90,11 +90,11 @@ namespace SyraLin
                 string convertString = Convert.ToBase64String(Encoding.UTF8.GetBytes(authInfo));
                 //logic for cross verification the request
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", convertString);
-                var context = httpClient.GetAsync(finalUrl).Result;
+                var response = httpClient.GetAsync(finalUrl).Result;
                 string result = "";
-                if (context.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    using (HttpContent content = context.Content)
+                    using (HttpContent content = response.Content)
                     {
                         result = content.ReadAsStringAsync().Result;
                     }
@@ -113,11 +113,11 @@ namespace SyraLin
                 string convertString = Convert.ToBase64String(Encoding.UTF8.GetBytes(authInfo));
                 //logic for cross verification the request
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", convertString);
-                var context = httpClient.GetAsync(finalUrl).Result;
+                var response = httpClient.GetAsync(finalUrl).Result;
                 string result = "";
-                if (context.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    using (HttpContent content = context.Content)
+                    using (HttpContent content = response.Content)
                     {
                         result = content.ReadAsStringAsync().Result;
                     }
