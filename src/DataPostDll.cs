@@ -125,7 +125,7 @@ namespace SyraLin
                 return result;
             }
         }
-        //Encrytpt the data 
+        //Encrypt the data
         [ComVisible(true)]
         public string EncryptData(string data)
         {
@@ -155,8 +155,8 @@ namespace SyraLin
                 using (encryptor)
                 using (var csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write))
                 {
-                    var srEncryptData = Encoding.UTF8.GetBytes(plainText);
-                    csEncrypt.Write(srEncryptData, 0, srEncryptData.Length);
+                    var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
+                    csEncrypt.Write(plainTextBytes, 0, plainTextBytes.Length);
                     csEncrypt.FlushFinalBlock();
                     var encrypted = msEncrypt.ToArray();
                     msEncrypt.Close();
